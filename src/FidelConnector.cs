@@ -42,7 +42,10 @@ namespace MercatorFidelClient
 
       if(Channel!=null)
         {
-        System.Runtime.Remoting.Channels.ChannelServices.UnregisterChannel(Channel);
+        if(System.Runtime.Remoting.Channels.ChannelServices.GetChannel(Channel.ChannelName)==Channel)
+          {
+          System.Runtime.Remoting.Channels.ChannelServices.UnregisterChannel(Channel);
+          }
         Channel=null;
         }
       try
@@ -300,6 +303,7 @@ namespace MercatorFidelClient
           if(Resut!="")
             {
             MercatorUi.Dialogs.Stop(Dico("2395")+Resut);
+            return false;
             }
           }
         }

@@ -56,6 +56,11 @@ namespace MercatorFidelClient.Tests
       Assert.StartsWith("87",Message);
       Assert.True(Message.Length>2);
 
+      // a second connector connects again while the first one's channel stays registered
+      FidelConnector Second=Connected();
+      Assert.False(Second.ConnectToServer("localhost","FR"));
+      Assert.StartsWith("87",Stopped());
+
       Globals.MercatorVersion=729;
       Assert.False(new FidelConnector().ConnectToServer("localhost","FR"));
       Assert.Equal("8",Stopped());
