@@ -392,15 +392,15 @@ namespace MercatorFidelClient
       else
         {
         // Table ou vue
-        System.Data.DataSet ppp=MercatorUi.Globals.TunnelObject.DataSetFromXml(Alias);
-        if(ppp==null||ppp.Tables.Count==0||ppp.Tables[0].Rows.Count==0)
+        System.Data.DataSet DataSet=MercatorUi.Globals.TunnelObject.DataSetFromXml(Alias);
+        if(DataSet==null||DataSet.Tables.Count==0||DataSet.Tables[0].Rows.Count==0)
           {
           MercatorUi.Dialogs.Stop(Dico("1726"));
           return false;
           }
         using(System.IO.StringWriter writer=new System.IO.StringWriter())
           {
-          ppp.Tables[0].WriteXml(writer,System.Data.XmlWriteMode.WriteSchema);
+          DataSet.Tables[0].WriteXml(writer,System.Data.XmlWriteMode.WriteSchema);
           Write=writer.ToString();
           }
 
