@@ -299,10 +299,10 @@ namespace MercatorFidelClient
         if(MercatorUi.Globals.TunnelObject!=null)
           {
           MercatorUi.Globals.TunnelObject.DoCmd(Write);
-          string Resut=MercatorUi.Globals.TunnelObject.EvalProp(Dico("2376")).ToString();
-          if(Resut!="")
+          string TunnelError=MercatorUi.Globals.TunnelObject.EvalProp(Dico("2376")).ToString();
+          if(TunnelError!="")
             {
-            MercatorUi.Dialogs.Stop(Dico("2395")+Resut);
+            MercatorUi.Dialogs.Stop(Dico("2395")+TunnelError);
             return false;
             }
           }
